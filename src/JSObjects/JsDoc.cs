@@ -132,9 +132,9 @@ namespace JSParser.JSObjects
                     // the javascript class that the missing class object references
                     if ((jsVar.Value is MissingClassObject) && getMissingClass != null)
                     {
-                        // The host resolves the class by the placeholder's name; a null result
-                        // leaves the placeholder in place.
-                        var jsClass = getMissingClass(jsVar.Value.Name);
+                        // The host resolves the class by the placeholder's class name; a null
+                        // result leaves the placeholder in place.
+                        var jsClass = getMissingClass(((MissingClassObject)jsVar.Value).ClassName);
                         if (jsClass != null)
                         {
                             // We were able to resolve the difference, continue with process
@@ -169,7 +169,7 @@ namespace JSParser.JSObjects
                 // the javascript class that the missing class object references
                 if ((jsObj is MissingClassObject) && getMissingClass != null)
                 {
-                    var jsClass = getMissingClass(jsObj.Name);
+                    var jsClass = getMissingClass(((MissingClassObject)jsObj).ClassName);
                     if (jsClass != null)
                     {
                         // We were able to resolve the difference, continue with process

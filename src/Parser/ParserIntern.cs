@@ -116,9 +116,7 @@ namespace JSParser.Parser
                             case ";":
                                 if (localVar != null && isAssignment && !string.IsNullOrEmpty(localVar.Name))
                                 {
-                                    // The lambda compares names with node.Value, and node here is
-                                    // always the ';' token.
-                                    if (Array.Exists(doc.Variables, var => var.Name == node.Value) == false)
+                                    if (Array.Exists(doc.Variables, var => var.Name == localVar.Name) == false)
                                     {
                                         doc.AddVariable(localVar);
                                     }
@@ -134,18 +132,18 @@ namespace JSParser.Parser
                 }
             }
             doc.EndOffset = nodes.Count > 0 ? nodes[nodes.Count - 1].EndOffset : 0 ;
-            // This is the second pass. A MissingClassObject whose name matches a class declared
-            // anywhere in the document is swapped for a real JsObject, and variables holding it
-            // are pointed at the replacement.
-            for (var i = 0; i < doc.Objects.Length ;i++)
+            // This is the second pass. A MissingClassObject whose class name matches a class
+            // declared anywhere in the document is swapped for a real JsObject of the same name,
+            // and variables holding it are pointed at the replacement. Objects is a copy, so the
+            // swaps do not disturb the loop.
+            foreach (var obj in doc.Objects)
             {
-                var obj = doc.Objects[i];
                 if (obj is MissingClassObject)
                 {
-                    var jsClass = Array.Find(doc.GetClassesInScope(), jsClass1 => jsClass1.Name.Equals(obj.Name));
+                    var jsClass = Array.Find(doc.GetClassesInScope(), jsClass1 => jsClass1.Name.Equals(((MissingClassObject)obj).ClassName));
                     if (jsClass != null)
                     {
-                        var newObj = new JsObject(jsClass);
+                        var newObj = new JsObject(jsClass) { Name = obj.Name };
                         foreach (var variable in doc.GetVariablesInScope())
                         {
                             if (variable.Value != null && variable.Value.Equals(obj))
@@ -219,7 +217,7 @@ namespace JSParser.Parser
         /// <summary>
         /// Parses one declaration or statement that starts at index. It records variables, assigned
         /// objects, functions and identifier references into scope, and returns the last variable
-        /// being assigned, or null.
+        /// still being assigned when it stops before the statement's ';', or null.
         /// </summary>
         private static JsVariable ParseVariableDeclaration(List<Node> nodes, ref int index, IScope scope)
         {
@@ -280,7 +278,14 @@ namespace JSParser.Parser
                                         prevVar.Value = function;
                                     }
                                     prevVar = null;
-                                    scope.AddFunction(function);
+                                    if (function.GetType().Equals(typeof(JsClass)))
+                                    {
+                                        scope.AddClass(function as JsClass);
+                                    }
+                                    else
+                                    {
+                                        scope.AddFunction(function);
+                                    }
                                 }
                                 break;
                             case "new":
@@ -417,12 +422,12 @@ namespace JSParser.Parser
                             case ";":
                                 // On ';', the dotted or called right-hand side joined in
                                 // localValue, for example "a.b()", is stored as the assignment
-                                // path.
+                                // path. The statement is finished, so no variable is left pending.
                                 if (!string.IsNullOrEmpty(localValue) && prevVar != null)
                                 {
                                     prevVar.AssignmentPath = localValue;
                                 }
-                                return prevVar;
+                                return null;
                             case "}":
                                 // A '}' belongs to the enclosing block, so it is handed back to
                                 // the caller to keep that caller's brace count right.
@@ -465,9 +470,12 @@ namespace JSParser.Parser
                                 var found = Array.Find(scope.GetVariablesInScope(), var => var.Name.Equals(node.Value));
                                 if (found != null)
                                 {
-                                    var identifier = found;
-                                    identifier.StartOffset = node.StartOffset;
-                                    identifier.EndOffset = node.EndOffset;
+                                    var identifier = new JsIdentifier(found.Name)
+                                    {
+                                        StartOffset = node.StartOffset,
+                                        EndOffset = node.EndOffset,
+                                        Value = found
+                                    };
                                     ((IScopeInternal)scope).AddIdentifier(identifier);
                                     prevVar2 = found;
                                 }
@@ -1121,7 +1129,7 @@ namespace JSParser.Parser
         {
             // IsMethodCall sits in the same condition and advances index when it matches, so a
             // call like this.x(...) is skipped before null is returned.
-            if ((nodes.Count <= index + 2 && !nodes[index].Value.Equals("this", StringComparison.InvariantCulture) && !nodes[index + 1].Value.Equals(".", StringComparison.InvariantCulture)) || IsMethodCall(nodes, ref index) != false)
+            if ((nodes.Count <= index + 2 || !nodes[index].Value.Equals("this", StringComparison.InvariantCulture) || !nodes[index + 1].Value.Equals(".", StringComparison.InvariantCulture)) || IsMethodCall(nodes, ref index) != false)
             {
                 return null;
             }
@@ -1148,15 +1156,14 @@ namespace JSParser.Parser
                             case "=":
                                 isAssignment = true;
                                 break;
-                            // A ';' ends the member only after '=' has been seen. Otherwise
-                            // scanning continues, because a bare this.x; statement has no value to
-                            // record.
+                            // A ';' ends the statement. Without an '=' before it, as in
+                            // this.x; or this.x.push(1);, there is no member to record.
                             case ";":
                                 if (isAssignment)
                                 {
                                     return jsToken;
                                 }
-                                break;
+                                return null;
                         }
                         break;
                     case NodeType.Keyword:
