@@ -50,9 +50,10 @@ namespace JSParser.Tests
         public void LexerKeepsOperatorsStringsAndOffsetsAndDropsComments()
         {
             var source = "a === 'it\\'s' /* c */ += b // d\nx";
-            var tokens = Lexer.Tokenize(source).Tokens;
+            var list = Lexer.Tokenize(source);
+            var tokens = list.Tokens;
             Assert.Equal(new[] { "a", "===", "'it\\'s'", "+=", "b", "x" },
-                JsParser.BuildAst(Lexer.Tokenize(source)).Nodes.Select(n => n.Value));
+                JsParser.BuildAst(list).Nodes.Select(n => n.Value));
             var str = tokens.Single(t => t.Value.StartsWith("'"));
             Assert.Equal(source.IndexOf('\''), str.StartOffset);
             Assert.Equal(source.IndexOf(" /*"), str.EndOffset);
