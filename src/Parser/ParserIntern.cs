@@ -225,6 +225,9 @@ namespace JSParser.Parser
             var isAssignment = false;
             var isMethodCall = false;
             var localValue = string.Empty;
+            // Counts the parentheses and brackets open on the right-hand side; a ',' inside them
+            // separates no declarators.
+            var nesting = 0;
 
             // Index is on either the "var" keyword or the first identifier. Only the var form
             // marks the declared names as local.
@@ -375,9 +378,13 @@ namespace JSParser.Parser
                                 }
                                 break;
                             case "(":
+                            case "[":
+                                nesting++;
                                 localValue += node.Value;
                                 break;
                             case ")":
+                            case "]":
+                                nesting--;
                                 localValue += node.Value;
                                 break;
                             case "{":
@@ -417,6 +424,13 @@ namespace JSParser.Parser
                                 if (prevVar2 != null)
                                 {
                                     prevVar2 = null;
+                                }
+                                // A ',' outside parentheses and brackets starts the next
+                                // declarator, as in var a = 1, b;.
+                                if (nesting == 0)
+                                {
+                                    isAssignment = false;
+                                    localValue = string.Empty;
                                 }
                                 break;
                             case ";":
@@ -575,7 +589,11 @@ namespace JSParser.Parser
                         case "function":
                             // ParseFunction advances index past the function body, so parentheses
                             // inside that body do not disturb the depth count here.
-                            ParseFunction(nodes, ref index, scope);
+                            var function = ParseFunction(nodes, ref index, scope);
+                            if (function != null)
+                            {
+                                scope.AddFunction(function);
+                            }
                             break;
                         case "(":
                             braceDepth++;
@@ -956,9 +974,8 @@ namespace JSParser.Parser
         }
 
         /// <summary>
-        /// For "do" the body comes before any parenthesis. Scanning therefore runs through the
-        /// body's tokens until the first balanced ')' closes, which may be a call inside the body
-        /// or the trailing while condition.
+        /// For "do" the body comes before any parenthesis. A braced body is left whole to the
+        /// caller, with index back on "do"; its trailing while is then parsed on its own.
         /// </summary>
         private static void ParseDoStatement(IList<Node> nodes, ref int index, IScope scope)
         {
@@ -975,6 +992,13 @@ namespace JSParser.Parser
                 {
                     switch (node.Value)
                     {
+                        case "{":
+                            if (braceDepth == 0)
+                            {
+                                index--;
+                                return;
+                            }
+                            break;
                         case "(":
                             braceDepth++;
                             break;

@@ -69,6 +69,9 @@ namespace JSParser.Tests
             Assert.False(scope.IsVariableNameInScope("y"));
             Assert.Contains(scope.GetFunctionsInScope(), f => f.Name == "helper");
             Assert.Contains(scope.GetClassesInScope(), c => c.Name == "Later");
+            const string callback = "function f() { call(function(e) { var inner = 1; }); }";
+            scope = JsParser.Parse(callback).GetScopeAtOffset(callback.IndexOf("inner"));
+            Assert.True(scope.IsVariableNameInScope("inner"));
         }
 
         [Fact]

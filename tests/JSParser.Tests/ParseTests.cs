@@ -40,6 +40,9 @@ namespace JSParser.Tests
             Assert.Equal(doc.ContentHash, JsParser.Parse(Source).ContentHash);
             Assert.NotEqual(doc.ContentHash, JsParser.Parse(Source + " ").ContentHash);
             Assert.Empty(JsParser.Parse("").Variables);
+            Assert.Equal(new[] { "a", "b", "c", "d" }, JsParser.Parse("var a = 1, b;\nvar c = f(x, [y, z]), d;").Variables.Select(v => v.Name));
+            var loop = JsParser.Parse("function w() { do { g(); } while (x); var k = 1; }\nvar after = 1;");
+            Assert.Equal("k", loop.Functions.Single().Variables.Single().Name);
             for (var n = 0; n < Source.Length; n++)
             {
                 JsParser.Parse(Source.Substring(0, n));
