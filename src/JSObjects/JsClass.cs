@@ -21,7 +21,7 @@ namespace JSParser.JSObjects
             foreach (var func in function.Functions) AddFunction(func);
             foreach (var obj in function.Objects) AddObject(obj);
             foreach (var @class in function.Classes) AddClass(@class);
-            _identifers.AddRange(((IScopeInternal)function).Identifiers);
+            _identifiers.AddRange(((IScopeInternal)function).Identifiers);
         }
     }
 }

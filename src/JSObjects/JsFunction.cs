@@ -11,7 +11,7 @@ namespace JSParser.JSObjects
         protected List<JsFunction> _functions;
         protected List<JsObject> _objects;
         protected List<JsClass> _classes;
-        protected List<JsIdentifier> _identifers;
+        protected List<JsIdentifier> _identifiers;
         protected IScope _parentScope = null;
 
         public JsFunction() : this((string)null) {}
@@ -22,7 +22,7 @@ namespace JSParser.JSObjects
             _objects = new List<JsObject>();
             _functions = new List<JsFunction>();
             _classes = new List<JsClass>();
-            _identifers = new List<JsIdentifier>();
+            _identifiers = new List<JsIdentifier>();
         }
 
         #region IScope Members
@@ -241,7 +241,7 @@ namespace JSParser.JSObjects
 
         JsIdentifier[] IScopeInternal.Identifiers
         {
-            get { return _identifers.ToArray(); }
+            get { return _identifiers.ToArray(); }
         }
 
         /// <summary>
@@ -249,7 +249,7 @@ namespace JSParser.JSObjects
         /// </summary>
         void IScopeInternal.AddIdentifier(JsIdentifier identifier)
         {
-            _identifers.Add(identifier);
+            _identifiers.Add(identifier);
         }
 
         #endregion

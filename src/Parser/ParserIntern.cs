@@ -140,7 +140,7 @@ namespace JSParser.Parser
             {
                 if (obj is MissingClassObject)
                 {
-                    var jsClass = Array.Find(doc.GetClassesInScope(), jsClass1 => jsClass1.Name.Equals(((MissingClassObject)obj).ClassName));
+                    var jsClass = Array.Find(doc.GetClassesInScope(), candidate => candidate.Name.Equals(((MissingClassObject)obj).ClassName));
                     if (jsClass != null)
                     {
                         var newObj = new JsObject(jsClass) { Name = obj.Name };
@@ -191,7 +191,7 @@ namespace JSParser.Parser
             int nextIndex = i;
             // The class lookup runs against the token right after "new". nextIndex is copied so
             // the lambda does not capture the ref parameter.
-            var jsClass = Array.Find(scope.GetClassesInScope(), jsClass1 => jsClass1.Name.Equals(nodes[nextIndex].Value));
+            var jsClass = Array.Find(scope.GetClassesInScope(), candidate => candidate.Name.Equals(nodes[nextIndex].Value));
             if (jsClass == null)
             {
                 // For an unknown class, the tokens up to '(' or ';' are joined, so new a.B() gives
@@ -253,7 +253,7 @@ namespace JSParser.Parser
             }
 
             JsVariable prevVar = null;
-            JsVariable prevVar2 = null;
+            JsVariable lastReference = null;
             while (index < nodes.Count)
             {
                 var node = nodes[index];
@@ -365,9 +365,9 @@ namespace JSParser.Parser
                                 {
                                     isMethodCall = false;
                                 }
-                                if (prevVar2 != null)
+                                if (lastReference != null)
                                 {
-                                    prevVar2 = null;
+                                    lastReference = null;
                                 }
                                 break;
                             case ".":
@@ -411,9 +411,9 @@ namespace JSParser.Parser
                                 {
                                     isMethodCall = false;
                                 }
-                                if (prevVar2 != null)
+                                if (lastReference != null)
                                 {
-                                    prevVar2 = null;
+                                    lastReference = null;
                                 }
                                 break;
                             case ",":
@@ -421,9 +421,9 @@ namespace JSParser.Parser
                                 {
                                     isMethodCall = false;
                                 }
-                                if (prevVar2 != null)
+                                if (lastReference != null)
                                 {
-                                    prevVar2 = null;
+                                    lastReference = null;
                                 }
                                 // A ',' outside parentheses and brackets starts the next
                                 // declarator, as in var a = 1, b;.
@@ -479,7 +479,7 @@ namespace JSParser.Parser
                                     prevVar = variable;
                                 }
                             }
-                            else if (!isLocal && scope.IsVariableNameInScope(node.Value) && prevVar2 == null)
+                            else if (!isLocal && scope.IsVariableNameInScope(node.Value) && lastReference == null)
                             { 
                                 var found = Array.Find(scope.GetVariablesInScope(), var => var.Name.Equals(node.Value));
                                 if (found != null)
@@ -491,7 +491,7 @@ namespace JSParser.Parser
                                         Value = found
                                     };
                                     ((IScopeInternal)scope).AddIdentifier(identifier);
-                                    prevVar2 = found;
+                                    lastReference = found;
                                 }
                             }
                             else if (!isLocal)
@@ -511,16 +511,16 @@ namespace JSParser.Parser
                                     Value = (JsFunction) assigned
                                 };
                                 ((IScopeInternal)scope).AddIdentifier(identifier);
-                                prevVar2 = assigned;
+                                lastReference = assigned;
                             }
                         }
-                        else if (isMethodCall && prevVar2 != null && prevVar2.Value != null && prevVar2.Value.GetType() == typeof(JsObject))
+                        else if (isMethodCall && lastReference != null && lastReference.Value != null && lastReference.Value.GetType() == typeof(JsObject))
                         {
-                            var value2 = prevVar2.Value as JsObject;
-                            if (Array.Exists(value2.Properties, var => var.Name.Equals(node.Value)))
+                            var referencedObject = lastReference.Value as JsObject;
+                            if (Array.Exists(referencedObject.Properties, var => var.Name.Equals(node.Value)))
                             {
                                 var property =
-                                    Array.Find(value2.Properties, var => var.Name.Equals(node.Value));
+                                    Array.Find(referencedObject.Properties, var => var.Name.Equals(node.Value));
                                 JsIdentifier identifier = new JsIdentifier(property.Name)
                                 {
                                     StartOffset = node.StartOffset,
@@ -528,7 +528,7 @@ namespace JSParser.Parser
                                     Value = property.Value
                                 };
                                 ((IScopeInternal)scope).AddIdentifier(identifier);
-                                prevVar2 = property;
+                                lastReference = property;
                             }
                         }
                         if (isAssignment)
@@ -581,7 +581,7 @@ namespace JSParser.Parser
                 // This steps past the name and the opening '(' that IsFunctionCall has already
                 // checked, so depth starts at 1.
                 index += 2;
-                var braceDepth = 1;
+                var parensDepth = 1;
                 while (nodes.Count > index)
                 {
                     switch (nodes[index].Value)
@@ -596,11 +596,11 @@ namespace JSParser.Parser
                             }
                             break;
                         case "(":
-                            braceDepth++;
+                            parensDepth++;
                             break;
                         case ")":
-                            braceDepth--;
-                            if (braceDepth == 0)
+                            parensDepth--;
+                            if (parensDepth == 0)
                             {
                                 return;
                             }
@@ -630,7 +630,7 @@ namespace JSParser.Parser
             var hasVariableAssignment = false;
             // This is true until the first '('. Only that parenthesis opens the parameter list, so
             // later parentheses never reset parameter mode.
-            var hasParensOpen = true;
+            var isBeforeParameters = true;
             var isParam = false;
             var isAssignment = false;
             var isNameSpacing = false;
@@ -666,9 +666,9 @@ namespace JSParser.Parser
                         switch (node.Value)
                         {
                             case "(":
-                                if (hasParensOpen)
+                                if (isBeforeParameters)
                                 {
-                                    hasParensOpen = false;
+                                    isBeforeParameters = false;
                                     // When '(' comes before any identifier, the function is
                                     // anonymous. Marking that here stops body identifiers from
                                     // being taken as its name.
@@ -806,7 +806,7 @@ namespace JSParser.Parser
                                     {
                                         // A member name that repeats is added only once, so this.f
                                         // being assigned twice yields a single method.
-                                        if (!Array.Exists(((JsClass) function).Methods, function1 => function1.Name == jsToken.Name))
+                                        if (!Array.Exists(((JsClass) function).Methods, method => method.Name == jsToken.Name))
                                         {
                                             ((JsClass) function).AddMethod(jsToken as JsFunction);
                                         }
@@ -859,7 +859,7 @@ namespace JSParser.Parser
                 return;
             }
             index++;
-            var braceDepth = 0;
+            var parensDepth = 0;
             while (nodes.Count > index)
             {
                 var node = nodes[index];
@@ -869,11 +869,11 @@ namespace JSParser.Parser
                     switch (value)
                     {
                         case "(":
-                            braceDepth++;
+                            parensDepth++;
                             break;
                         case ")":
-                            braceDepth--;
-                            if (braceDepth == 0)
+                            parensDepth--;
+                            if (parensDepth == 0)
                             {
                                 return;
                             }
@@ -917,7 +917,7 @@ namespace JSParser.Parser
             {
                 return;
             }
-            var braceDepth = 0;
+            var parensDepth = 0;
             index++;
             while (nodes.Count > index)
             {
@@ -927,11 +927,11 @@ namespace JSParser.Parser
                     switch (node.Value)
                     {
                         case "(":
-                            braceDepth++;
+                            parensDepth++;
                             break;
                         case ")":
-                            braceDepth--;
-                            if (braceDepth == 0)
+                            parensDepth--;
+                            if (parensDepth == 0)
                             {
                                 return;
                             }
@@ -948,7 +948,7 @@ namespace JSParser.Parser
             {
                 return;
             }
-            var braceDepth = 0;
+            var parensDepth = 0;
             index++;
             while (nodes.Count > index)
             {
@@ -958,11 +958,11 @@ namespace JSParser.Parser
                     switch (node.Value)
                     {
                         case "(":
-                            braceDepth++;
+                            parensDepth++;
                             break;
                         case ")":
-                            braceDepth--;
-                            if (braceDepth == 0)
+                            parensDepth--;
+                            if (parensDepth == 0)
                             {
                                 return;
                             }
@@ -983,7 +983,7 @@ namespace JSParser.Parser
             {
                 return;
             }
-            var braceDepth = 0;
+            var parensDepth = 0;
             index++;
             while (nodes.Count > index)
             {
@@ -993,18 +993,18 @@ namespace JSParser.Parser
                     switch (node.Value)
                     {
                         case "{":
-                            if (braceDepth == 0)
+                            if (parensDepth == 0)
                             {
                                 index--;
                                 return;
                             }
                             break;
                         case "(":
-                            braceDepth++;
+                            parensDepth++;
                             break;
                         case ")":
-                            braceDepth--;
-                            if (braceDepth == 0)
+                            parensDepth--;
+                            if (parensDepth == 0)
                             {
                                 return;
                             }
@@ -1021,7 +1021,7 @@ namespace JSParser.Parser
             {
                 return;
             }
-            var braceDepth = 0;
+            var parensDepth = 0;
             index++;
             while (nodes.Count > index)
             {
@@ -1031,11 +1031,11 @@ namespace JSParser.Parser
                     switch (node.Value)
                     {
                         case "(":
-                            braceDepth++;
+                            parensDepth++;
                             break;
                         case ")":
-                            braceDepth--;
-                            if (braceDepth == 0)
+                            parensDepth--;
+                            if (parensDepth == 0)
                             {
                                 return;
                             }
@@ -1052,7 +1052,7 @@ namespace JSParser.Parser
             {
                 return;
             }
-            var braceDepth = 0;
+            var parensDepth = 0;
             index++;
             while (nodes.Count > index)
             {
@@ -1062,11 +1062,11 @@ namespace JSParser.Parser
                     switch (node.Value)
                     {
                         case "(":
-                            braceDepth++;
+                            parensDepth++;
                             break;
                         case ")":
-                            braceDepth--;
-                            if (braceDepth == 0)
+                            parensDepth--;
+                            if (parensDepth == 0)
                             {
                                 return;
                             }
@@ -1120,18 +1120,18 @@ namespace JSParser.Parser
             index += 3;
             if (nodes[index].Value.Equals("(", StringComparison.InvariantCulture))
             {
-                var braceDepth = 0;
+                var parensDepth = 0;
                 var length = 3;
                 while (index < nodes.Count)
                 {
                     switch (nodes[index].Value)
                     {
                         case "(":
-                            braceDepth++;
+                            parensDepth++;
                             break;
                         case ")":
-                            braceDepth--;
-                            if (braceDepth == 0)
+                            parensDepth--;
+                            if (parensDepth == 0)
                             {
                                 return length;
                             }
