@@ -14,7 +14,7 @@ namespace JSParser.JSObjects
         protected List<JsIdentifier> _identifiers;
         protected IScope _parentScope = null;
 
-        public JsFunction() : this((string)null) {}
+        public JsFunction() : this(null) {}
         public JsFunction(string name) : base(name)
         {
             _params = new List<JsVariable>();

@@ -353,10 +353,7 @@ namespace JSParser.Parser
                                 // scope registers that name at document level.
                                 if (!isLocal && !isMethodCall && prevVar != null)
                                 {
-                                    bool predicate(JsClass o) => o.Name.Equals(prevVar.Name);
-
-                                    var isClass = Array.Find(scope.GetClassesInScope(), predicate) != null;
-                                    if (isClass)
+                                    if (Array.Find(scope.GetClassesInScope(), o => o.Name.Equals(prevVar.Name)) != null)
                                     {
                                         scope.GetDocument().AddVariable(prevVar);
                                     }
@@ -508,7 +505,7 @@ namespace JSParser.Parser
                                 {
                                     StartOffset = node.StartOffset,
                                     EndOffset= node.EndOffset,
-                                    Value = (JsFunction) assigned
+                                    Value = assigned
                                 };
                                 ((IScopeInternal)scope).AddIdentifier(identifier);
                                 lastReference = assigned;
@@ -772,7 +769,7 @@ namespace JSParser.Parser
                                         function.AddClass(parsedFunction as JsClass);
                                         if (jsVariable != null)
                                         {
-                                            jsVariable.Value = parsedFunction as JsClass;
+                                            jsVariable.Value = parsedFunction;
                                         }
                                         jsVariable = null;
                                     }
@@ -1153,7 +1150,7 @@ namespace JSParser.Parser
         {
             // IsMethodCall sits in the same condition and advances index when it matches, so a
             // call like this.x(...) is skipped before null is returned.
-            if ((nodes.Count <= index + 2 || !nodes[index].Value.Equals("this", StringComparison.InvariantCulture) || !nodes[index + 1].Value.Equals(".", StringComparison.InvariantCulture)) || IsMethodCall(nodes, ref index) != false)
+            if ((nodes.Count <= index + 2 || !nodes[index].Value.Equals("this", StringComparison.InvariantCulture) || !nodes[index + 1].Value.Equals(".", StringComparison.InvariantCulture)) || IsMethodCall(nodes, ref index))
             {
                 return null;
             }
@@ -1191,13 +1188,12 @@ namespace JSParser.Parser
                         }
                         break;
                     case NodeType.Keyword:
-                        JsFunction function;
                         switch (node.Value)
                         {
                             case "function":
                                 if (isAssignment)
                                 {
-                                    function = ParseFunction(nodes, ref index, scope);
+                                    var function = ParseFunction(nodes, ref index, scope);
                                     if (function != null && jsToken != null)
                                     {
                                         function.Name = jsToken.Name;
