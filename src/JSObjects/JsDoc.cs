@@ -11,7 +11,7 @@ namespace JSParser.JSObjects
     /// </summary>
     public class JsDoc : Interfaces.IScopeInternal
     {
-        #region Private{} variables
+        #region Private variables
         /// <summary>
         /// The hash value of the document that this JsScope
         /// object represents; generated elsewhere (wherever

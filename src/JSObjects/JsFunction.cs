@@ -254,7 +254,7 @@ namespace JSParser.JSObjects
 
         #endregion
 
-        #region IScopeDocument Members
+        #region Document
 
         /// <summary>
         /// Forwards to the parent, so a function with no ParentScope throws NullReferenceException.

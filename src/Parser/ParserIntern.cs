@@ -93,10 +93,6 @@ namespace JSParser.Parser
                                     if (localVar != null)
                                     {
                                         obj.Name = localVar.Name;
-                                        // Outside a class scope, a nested object literal becomes
-                                        // the property's value and is also added as a child object
-                                        // of the outer one. Here variable is the JsVariable built
-                                        // from the key token that came before the ':'.
                                         localVar.Value = obj;
                                         localVar = null;
                                     }
